@@ -69,7 +69,10 @@ namespace AppServer
             lock (clientes)
             {
                 foreach (TcpClient cliente in clientes)
+                {
+                    cliente.Client.LingerState = new LingerOption(true, 0);
                     cliente.Close();
+                }
                 clientes.Clear();
             }
         }
