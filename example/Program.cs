@@ -6,6 +6,8 @@ KNmPibog kactus = new KNmPibog();
 kactus.Set_Appserver(args[0], args[1]);
 int login = kactus.ProgramLogin(new object[] { args[2], args[3] }, out object datos, out string error);
 Console.WriteLine("Login: " + login + " " + error);
+if (login != 0)
+    return;
 Console.WriteLine("Fecha del servidor: " + kactus.BuscarFechaServidor());
 
 kactus.EjecutarSQL(new object[] { "CREATE TABLE IF NOT EXISTS clientes (codigo INTEGER, nombre TEXT)" }, out datos, out error);
