@@ -42,10 +42,11 @@ namespace AppServer
                 object[] args = new object[parametros.Length];
                 XmlDictionaryReader lector = peticion.GetReaderAtBodyContents();
                 lector.ReadStartElement(operacion, Ns);
-                foreach (ParameterInfo p in parametros.Where(p => !p.IsOut))
+                ParameterInfo[] entrada = parametros.Where(p => !p.IsOut).ToArray();
+                foreach (ParameterInfo p in entrada)
                     args[p.Position] = Serializador(p.ParameterType, p.Name).ReadObject(lector);
                 Console.WriteLine("[" + string.Join(" ", new[] { usuario, empresa, programa }.Where(s => s != null)) + "] " + operacion + "("
-                    + string.Join(", ", parametros.Where(p => !p.IsOut).Select(p => Texto(args[p.Position]))) + ")");
+                    + string.Join(", ", entrada.Select(p => Texto(args[p.Position]))) + ")");
 
                 if (usuario == null && operacion != "ProgramLogin")
                     throw new FaultException("La sesión no ha iniciado: falta ProgramLogin");
