@@ -105,7 +105,10 @@ namespace KNmPibogBD //NmPibog
         {   g_valueA = valueA;
             g_valueB = valueB;
 
-            // Each call opens a new channel and does not close the previous one.
+            // Each call opens a new channel; the previous one is aborted so its session does not
+            // stay open. Abort does not throw on a faulted or already closed channel.
+            if (com != null)
+                (com as IClientChannel).Abort();
             com = new ServiceWrapper<IKNmPibogWCF>(valueA, valueB).Channel;
         }
 
