@@ -31,7 +31,7 @@ namespace KNmPibogBD //NmPibog
     
     #region function
 
-       void Set_Appserver(string valueA, string valueB);
+       void Set_Appserver(string host, string port);
        int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
        int Generic(object pDataIN, out object pDataOUT);
        DateTime BuscarFechaServidor();
@@ -77,8 +77,8 @@ namespace KNmPibogBD //NmPibog
         /// Kept so InicializaServer can rebuild the channel with the same arguments after a
         /// connection failure.
         /// </summary>
-        string g_valueA;
-        string g_valueB;
+        string g_host;
+        string g_port;
 
         public KNmPibog()
         {
@@ -93,7 +93,7 @@ namespace KNmPibogBD //NmPibog
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_host, g_port);
             // ProgramLogin turns communication and timeout errors into a 0 result, so a failed
             // reconnect does not throw here. The retried call that follows is where it then
             // surfaces.
@@ -101,15 +101,15 @@ namespace KNmPibogBD //NmPibog
                 throw new COMException(g_Txterror);
         }
 
-        public void Set_Appserver(string valueA, string valueB)
-        {   g_valueA = valueA;
-            g_valueB = valueB;
+        public void Set_Appserver(string host, string port)
+        {   g_host = host;
+            g_port = port;
 
             // Each call opens a new channel; the previous one is aborted so its session does not
             // stay open. Abort does not throw on a faulted or already closed channel.
             if (com != null)
                 (com as IClientChannel).Abort();
-            com = new ServiceWrapper<IKNmPibogWCF>(valueA, valueB).Channel;
+            com = new ServiceWrapper<IKNmPibogWCF>(host, port).Channel;
         }
 
         #region IAppServer Members
