@@ -133,7 +133,7 @@ namespace KNmPibogBD //NmPibog
             {
                 throw new COMException(fex.Message);
             }
-            catch (CommunicationException cex)
+            catch (CommunicationException)
             {
                 // Only one retry is made. An exception thrown by the retried call is not caught by
                 // the sibling catch clauses, so it reaches the caller unconverted.
@@ -144,7 +144,7 @@ namespace KNmPibogBD //NmPibog
 
                 return result;
             }
-            catch (TimeoutException ez)
+            catch (TimeoutException)
             {
                 InicializaServer();
                 object result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
@@ -194,14 +194,14 @@ namespace KNmPibogBD //NmPibog
             {
                 throw new COMException(fex.Message);
             }
-            catch (CommunicationException cex)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 object result = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref pData, ref OwnerData);
                 Params = "";
                 return result;
             }
-            catch (TimeoutException ez)
+            catch (TimeoutException)
             {
                 InicializaServer();
                 object result = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref pData, ref OwnerData);
@@ -238,7 +238,7 @@ namespace KNmPibogBD //NmPibog
             {
                 throw new COMException(fex.Message);
             }
-            catch (CommunicationException cex)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 return com.AS_DataRequest(ProviderName, pData);
@@ -265,7 +265,7 @@ namespace KNmPibogBD //NmPibog
             {
                 throw new COMException(fex.Message);
             }
-            catch (CommunicationException cex)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 return com.AS_GetProviderNames();
@@ -290,7 +290,7 @@ namespace KNmPibogBD //NmPibog
             {
                 throw new COMException(fex.Message);
             }
-            catch (CommunicationException cex)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 return com.AS_GetParams(ProviderName, ref OwnerData);
@@ -315,7 +315,7 @@ namespace KNmPibogBD //NmPibog
             {
                 throw new COMException(fex.Message);
             }
-            catch (CommunicationException cex)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
