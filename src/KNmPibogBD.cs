@@ -527,8 +527,7 @@ namespace KNmPibogBD //NmPibog
             try
             {
                 object[] pData = (object[]) pDataIN;
-                int iRes = com.GenerarRMT(pData);
-                return iRes;
+                return com.GenerarRMT(pData);
             }
             catch (FaultException fex)
             {
