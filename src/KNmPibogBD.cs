@@ -358,7 +358,7 @@ namespace KNmPibogBD //NmPibog
 
         #endregion
         
-        #region INmPibogBD Members
+        #region IKNmPibog Members
         /// <summary>
         /// Returns the service result. On a lost connection or timeout it returns 0 with the
         /// exception text in p_txtError and p_data_out set to 0, rather than throwing.
